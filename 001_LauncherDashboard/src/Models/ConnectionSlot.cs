@@ -28,9 +28,9 @@ public sealed class ConnectionSlot {
         ? "Seleção de personagem"
         : "Tela de acesso";
     /// <summary>
-    /// The hh format wraps after 24 hours; 25h03m shows as 01:03:00.
+    /// Counts whole hours past a day too: 25h03m shows as 25:03:00.
     /// </summary>
-    public string Elapsed => (DateTime.UtcNow - StartedUtc).ToString(@"hh\:mm\:ss");
+    public string Elapsed { get { var elapsed = DateTime.UtcNow - StartedUtc; return $"{(int)elapsed.TotalHours:00}:{elapsed:mm\\:ss}"; } }
     public string StatusLabel => State == "in_game" ? "NO REINO" : State == "character_selection" ? "CONECTADO" : "ACESSANDO";
     /// <summary>
     /// Clamped to 0..100; with MaxHp 0 it reports 0 instead of dividing by zero. Example: Hp 750,
