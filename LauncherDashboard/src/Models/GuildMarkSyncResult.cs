@@ -5,7 +5,7 @@ namespace LauncherDashboard.Models;
 /// </summary>
 public sealed class GuildMarkSyncResult
 {
-    public string ErrorMessage { get; init; }
+    public string? ErrorMessage { get; init; }
     public bool HasError => !string.IsNullOrWhiteSpace(ErrorMessage);
     public int DownloadedFiles { get; init; }
     public int RemovedFiles { get; init; }

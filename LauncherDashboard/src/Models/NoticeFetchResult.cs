@@ -9,7 +9,7 @@ namespace LauncherDashboard.Models;
 public sealed class NoticeFetchResult
 {
     public IReadOnlyList<NoticeItem> Notices { get; init; } = [];
-    public string ErrorMessage { get; init; }
+    public string? ErrorMessage { get; init; }
     public bool HasError => !string.IsNullOrWhiteSpace(ErrorMessage);
 
     public static NoticeFetchResult Success(IReadOnlyList<NoticeItem> notices)
