@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace LauncherDashboard.Models;
 
 /// <summary>
-/// The mixed casing of names suggests direct matching to JSON fields, so renaming a property may
-/// stop it from binding.
+/// Property names are the JSON fields' names, hence their mixed casing; renaming a property stops
+/// it from binding.
 /// </summary>
 public sealed class DashboardNoticeResponse
 {
