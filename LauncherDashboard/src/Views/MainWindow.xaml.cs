@@ -72,7 +72,7 @@ public partial class MainWindow : Window {
     private void CloseButton_Click(object sender, RoutedEventArgs e) => Close();
     private void MinimizeButton_Click(object sender, RoutedEventArgs e) => WindowState = WindowState.Minimized;
     private void OpenDiscord_Click(object sender, RoutedEventArgs e) => OpenExternal("https://discord.com/invite/communityexample");
-    private void OpenWebsite_Click(object sender, RoutedEventArgs e) => OpenExternal("https://solvotor.com.br/");
+    private void OpenWebsite_Click(object sender, RoutedEventArgs e) => OpenExternal(NoticeService.Site);
     private static void OpenExternal(string url) { try { Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true }); } catch { } }
     /// <summary>
     /// Command 9 restores a minimized window before it is brought forward; a process that has
